@@ -97,8 +97,9 @@ namespace WPFAwesomium {
             cMenu.MenuItems.Add("My Favorites", (sender, e) => {
                 // A window that does not exist yet takes the page through startUrl; an open one is
                 // navigated directly.
-                MainWindow window = mainWindow == null ? new MainWindow() : mainWindow;
-                if (mainWindow == null) {
+                bool isNew = mainWindow == null;
+                MainWindow window = isNew ? new MainWindow() : mainWindow;
+                if (isNew) {
                     window.startUrl = "http://picture-portal.example/wallpapers.php?action=favorites";
                 } else {
                     window.browser.Source = new Uri("http://picture-portal.example/wallpapers.php?action=favorites");
@@ -109,8 +110,9 @@ namespace WPFAwesomium {
             });
             cMenu.MenuItems.Add("-");
             cMenu.MenuItems.Add("About", (sender, e) => {
-                MainWindow window = mainWindow == null ? new MainWindow() : mainWindow;
-                if (mainWindow == null) {
+                bool isNew = mainWindow == null;
+                MainWindow window = isNew ? new MainWindow() : mainWindow;
+                if (isNew) {
                     window.startUrl = "http://picture-portal.example/about.php";
                 } else {
                     window.browser.Source = new Uri("http://picture-portal.example/about.php");
