@@ -19,12 +19,10 @@ namespace WPFAwesomium {
             if (path == null) {
                 path = App.OptionsFile;
             }
-            FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write);
-            XmlSerializer serializer = new XmlSerializer(typeof(ClsOptions));
-            serializer.Serialize(file, options);
-            // An exception from Serialize skips Close, leaving the file open and possibly
-            // truncated.
-            file.Close();
+            using (FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write)) {
+                XmlSerializer serializer = new XmlSerializer(typeof(ClsOptions));
+                serializer.Serialize(file, options);
+            }
         }
         public static ClsOptions readData(string path = null) {
             ClsOptions options = null;
@@ -40,12 +38,12 @@ namespace WPFAwesomium {
                     XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                     using (XmlReader reader = XmlReader.Create(file, settings)) {
                         XmlSerializer serializer = new XmlSerializer(typeof(ClsOptions));
-                        // A document that is not a ClsOptions can leave options null instead of
-                        // falling back to defaults.
                         options = serializer.Deserialize(reader) as ClsOptions;
                     }
                 }
             } catch (Exception) {
+            }
+            if (options == null) {
                 options = new ClsOptions();
                 options.DownloadPath = App.DefaultPicFolder;
                 options.wallpapers = new List<string>();
