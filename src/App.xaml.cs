@@ -78,7 +78,7 @@ namespace WPFAwesomium {
                         File.Delete(runFile);
                         ShowFromTray(null, null);
                     }
-                } catch(FileNotFoundException) {
+                } catch(IOException) {
                 }
             };
             timer.Start();
@@ -123,7 +123,11 @@ namespace WPFAwesomium {
             });
             cMenu.MenuItems.Add("-");
             cMenu.MenuItems.Add("Exit", (sender, e) => { exit(); });
-            nIcon.MouseClick += ShowFromTray;
+            nIcon.MouseClick += (sender, e) => {
+                if (e.Button == System.Windows.Forms.MouseButtons.Left) {
+                    ShowFromTray(sender, e);
+                }
+            };
             nIcon.ContextMenu = cMenu;
             nIcon.Visible = true;
             nIcon.Icon = global::WPFAwesomium.Properties.Resources.Icon1;

@@ -68,7 +68,7 @@ namespace WPFAwesomium
             {
                 ptr = Marshal.AllocHGlobal(height * stride);
                 srs.CopyPixels(new Int32Rect(0, 0, width, height), ptr, height * stride, stride);
-                using (System.Drawing.Bitmap btm = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format1bppIndexed, ptr))
+                using (System.Drawing.Bitmap btm = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, ptr))
                 {
                     return new System.Drawing.Bitmap(btm);
                 }
@@ -86,6 +86,10 @@ namespace WPFAwesomium
         {
             try
             {
+                if (e.TargetURL.Scheme != Uri.UriSchemeHttp && e.TargetURL.Scheme != Uri.UriSchemeHttps)
+                {
+                    return;
+                }
                 Process newWindowProcess = new Process
                     {
                         StartInfo =
@@ -193,6 +197,10 @@ namespace WPFAwesomium
         private void BW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             browser.ExecuteJavascript("appDone=true");
+            if (e.Error != null)
+            {
+                return;
+            }
             setWallOption.actionType action = (e.Result as setWallOption).action;
             if (action == setWallOption.actionType.set)
             {
@@ -226,8 +234,14 @@ namespace WPFAwesomium
             {
                 fileName = Path.Combine(App.Options.DownloadPath, (id+".jpg"));
             }
-            resizeWallpaper(myResp.GetResponseStream(), fileName, xOffset, yOffset, Width, Height);
-            myResp.Close();
+            try
+            {
+                resizeWallpaper(myResp.GetResponseStream(), fileName, xOffset, yOffset, Width, Height);
+            }
+            finally
+            {
+                myResp.Close();
+            }
             if(_option.action == setWallOption.actionType.set)
             {
                 string[] files = Directory.GetFiles(App.WallpapersFolder);
@@ -263,6 +277,9 @@ namespace WPFAwesomium
             myEncoderParameter = new System.Drawing.Imaging.EncoderParameter(myEncoder, 95L);
             myEncoderParameters.Param[0] = myEncoderParameter;
             dest.Save(fileName, GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg), myEncoderParameters);
+            gra.Dispose();
+            dest.Dispose();
+            b.Dispose();
         }
 
         private System.Drawing.Imaging.ImageCodecInfo GetEncoder(System.Drawing.Imaging.ImageFormat format)
@@ -302,6 +319,7 @@ namespace WPFAwesomium
             key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Control Panel\\Desktop", true);
             key.SetValue(@"WallpaperStyle", 1.ToString());
             key.SetValue(@"TileWallpaper", 0.ToString());
+            key.Close();
             SystemParametersInfo(20, 0, path, 0x01 | 0x02);
         }
 
