@@ -24,8 +24,8 @@ namespace WPFAwesomium
             browser.WebSession = WebCore.CreateWebSession(App.AppDataPath, WebPreferences.Default);            
             browser.WebSession.ClearCache();
             browser.DocumentReady += browser_DocumentReady;
-            browser.ContextMenuOpening+=browser_ContextMenuOpening;;
-            browser.ShowContextMenu+=browser_ShowContextMenu;;
+            browser.ContextMenuOpening+=browser_ContextMenuOpening;
+            browser.ShowContextMenu+=browser_ShowContextMenu;
             browser.ShowCreatedWebView += browser_ShowCreatedWebView;
             browser.Crashed += browser_Crashed;
 
@@ -36,7 +36,7 @@ namespace WPFAwesomium
             WebCore.Download+=WebCore_Download;
             WebCore.DownloadBegin += WebCore_DownloadBegin;
             Loaded += MainWindow_Loaded;
-            Closing+=MainWindow_Closing;;
+            Closing+=MainWindow_Closing;
             browser.Disposed += browser_Disposed;
 
             try
@@ -181,8 +181,8 @@ namespace WPFAwesomium
             string id = (string)browser.ExecuteJavascriptWithResult("selectedWallid");
 
             BackgroundWorker BW = new BackgroundWorker();
-            BW.DoWork+=BW_DoWork;;
-            BW.RunWorkerCompleted+=BW_RunWorkerCompleted;;
+            BW.DoWork+=BW_DoWork;
+            BW.RunWorkerCompleted+=BW_RunWorkerCompleted;
             BW.RunWorkerAsync(new setWallOption()
                 {
                     action = actionType,
