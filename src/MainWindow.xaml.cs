@@ -58,7 +58,7 @@ namespace WPFAwesomium
             
         }
 
-        public static System.Drawing.Bitmap BitmapSourceToBitmap2(System.Windows.Media.Imaging.BitmapSource srs)
+        public static System.Drawing.Bitmap BitmapSourceToBitmap(System.Windows.Media.Imaging.BitmapSource srs)
         {
             int width = srs.PixelWidth;
             int height = srs.PixelHeight;
@@ -176,8 +176,8 @@ namespace WPFAwesomium
             int difY = (int)browser.ExecuteJavascriptWithResult("difY");
             float offx = (float)Math.Abs(difX) / (float)bg_width;
             float offy = (float)Math.Abs(difY) / (float)bg_height;
-            float Width = (float)display_width / (float)bg_width;
-            float Height = (float)display_height / (float)bg_height;
+            float width = (float)display_width / (float)bg_width;
+            float height = (float)display_height / (float)bg_height;
             string id = (string)browser.ExecuteJavascriptWithResult("selectedWallid");
 
             BackgroundWorker BW = new BackgroundWorker();
@@ -189,8 +189,8 @@ namespace WPFAwesomium
                     id = id,
                     xOffset = offx,
                     yOffset = offy,
-                    Width = Width,
-                    Height = Height
+                    Width = width,
+                    Height = height
                 });
         }
 
@@ -214,23 +214,23 @@ namespace WPFAwesomium
 
         private void BW_DoWork(object sender, DoWorkEventArgs e)
         {
-            DonloadWallpaper(e.Argument);
+            DownloadWallpaper(e.Argument);
             e.Result = e.Argument;
         }
 
 
-        private void DonloadWallpaper(object objOption)
+        private void DownloadWallpaper(object objOption)
         {
-            setWallOption _option = objOption as setWallOption;
-            var id = _option.id;
-            var xOffset = _option.xOffset;
-            var yOffset = _option.yOffset;
-            var Width = _option.Width;
-            var Height = _option.Height;
+            setWallOption option = objOption as setWallOption;
+            var id = option.id;
+            var xOffset = option.xOffset;
+            var yOffset = option.yOffset;
+            var Width = option.Width;
+            var Height = option.Height;
             HttpWebRequest myReq = WebRequest.Create(@"http://gallery-host.example/downloadimage.php?id=" + id) as HttpWebRequest;
             WebResponse myResp = myReq.GetResponse();
             string fileName = Path.Combine(App.WallpapersFolder, (id+".jpg"));
-            if (_option.action == setWallOption.actionType.download)
+            if (option.action == setWallOption.actionType.download)
             {
                 fileName = Path.Combine(App.Options.DownloadPath, (id+".jpg"));
             }
@@ -242,14 +242,14 @@ namespace WPFAwesomium
             {
                 myResp.Close();
             }
-            if(_option.action == setWallOption.actionType.set)
+            if(option.action == setWallOption.actionType.set)
             {
                 string[] files = Directory.GetFiles(App.WallpapersFolder);
-                foreach (string filee in files)
+                foreach (string file in files)
                 {
-                    if (filee.ToLower() != fileName.ToLower())
+                    if (file.ToLower() != fileName.ToLower())
                     {
-                        File.Delete(filee);
+                        File.Delete(file);
                     }
                 }
                 setDesktop(fileName);
@@ -257,9 +257,9 @@ namespace WPFAwesomium
 
         }
 
-        private void resizeWallpaper(Stream inputSteam, string fileName, float xOffset, float yOffset, float width, float height)
+        private void resizeWallpaper(Stream inputStream, string fileName, float xOffset, float yOffset, float width, float height)
         {
-            System.Drawing.Image b = System.Drawing.Image.FromStream(inputSteam);
+            System.Drawing.Image b = System.Drawing.Image.FromStream(inputStream);
             System.Drawing.Bitmap dest;
             System.Drawing.Graphics gra;
             System.Drawing.Rectangle fromCrop;
@@ -332,11 +332,11 @@ namespace WPFAwesomium
 
         private void onChangeDownloadPath(JSValue[] arguments)
         {
-            FolderBrowserDialog e = new FolderBrowserDialog();
-            e.SelectedPath = App.Options.DownloadPath;
-            if (e.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            FolderBrowserDialog dialog = new FolderBrowserDialog();
+            dialog.SelectedPath = App.Options.DownloadPath;
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                App.Options.DownloadPath = e.SelectedPath;
+                App.Options.DownloadPath = dialog.SelectedPath;
 
                 JSObject window = (JSObject)browser.ExecuteJavascriptWithResult("window");
                 dynamic document = (JSObject)window["document"];
@@ -388,8 +388,8 @@ namespace WPFAwesomium
                         set_as_background.addEventListener("click", _onSetBackground);
 
                         //ADD EVENT LISTENER FOR DOWNLOAD WALLPAPERS
-                        var par_set_as_background = document.getElementById("download_wallpaper");
-                        par_set_as_background.addEventListener("click", _onDownload);
+                        var download_wallpaper = document.getElementById("download_wallpaper");
+                        download_wallpaper.addEventListener("click", _onDownload);
 
                         var down_path = document.getElementById("download_path");
                         down_path.value = App.Options.DownloadPath;
@@ -414,7 +414,7 @@ namespace WPFAwesomium
                         if (f)
                         {
                             var em = document.getElementById("empty_favorites");
-                            var count = document.getElementById("wallpapers");
+                            var wallpapers = document.getElementById("wallpapers");
                             string wallpapersList = "";
                             for (int i = App.Options.wallpapers.Count - 1; i >= 0; i--)
                             {
@@ -431,7 +431,7 @@ namespace WPFAwesomium
                                 em.style.display = "none";
                             }
 
-                            count.innerHTML = wallpapersList;
+                            wallpapers.innerHTML = wallpapersList;
                             JSFunctionHandler onRemoveFromFavorites = (JSValue[] arguments) =>
                                 {
                                     string id = (string)arguments[0];
@@ -530,15 +530,15 @@ namespace WPFAwesomium
         private string getControlPanelShortcutPath()
         {
             string env_path = "%localappdata%";
-            string test = Environment.GetEnvironmentVariable("localappdata");
-            test = Path.Combine(test, "Packages\\windows.immersivecontrolpanel_cw5n1h2txyewy\\LocalState\\Indexed\\Settings");
+            string settingsFolder = Environment.GetEnvironmentVariable("localappdata");
+            settingsFolder = Path.Combine(settingsFolder, "Packages\\windows.immersivecontrolpanel_cw5n1h2txyewy\\LocalState\\Indexed\\Settings");
             env_path += "\\Packages\\windows.immersivecontrolpanel_cw5n1h2txyewy\\LocalState\\Indexed\\Settings";
-            if (Directory.Exists(test))
+            if (Directory.Exists(settingsFolder))
             {
-                var dirs = Directory.GetDirectories(test);
+                var dirs = Directory.GetDirectories(settingsFolder);
                 foreach (var dir in dirs)
                 {
-                    string path = Path.Combine(test, dir);
+                    string path = Path.Combine(settingsFolder, dir);
                     path = Path.Combine(path, "AAA_SettingsGroupLockScreenPreview.settingcontent-ms");
                     if (File.Exists(path))
                     {
