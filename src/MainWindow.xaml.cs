@@ -174,10 +174,10 @@ namespace WPFAwesomium
             int display_height = (int)browser.ExecuteJavascriptWithResult("display_height");
             int difX = (int)browser.ExecuteJavascriptWithResult("difX");
             int difY = (int)browser.ExecuteJavascriptWithResult("difY");
-            float offx = (float)Math.Abs(difX) / (float)bg_width;
-            float offy = (float)Math.Abs(difY) / (float)bg_height;
-            float width = (float)display_width / (float)bg_width;
-            float height = (float)display_height / (float)bg_height;
+            float offx = (float)Math.Abs(difX) / bg_width;
+            float offy = (float)Math.Abs(difY) / bg_height;
+            float width = (float)display_width / bg_width;
+            float height = (float)display_height / bg_height;
             string id = (string)browser.ExecuteJavascriptWithResult("selectedWallid");
 
             BackgroundWorker BW = new BackgroundWorker();
@@ -223,10 +223,6 @@ namespace WPFAwesomium
         {
             setWallOption option = objOption as setWallOption;
             var id = option.id;
-            var xOffset = option.xOffset;
-            var yOffset = option.yOffset;
-            var Width = option.Width;
-            var Height = option.Height;
             HttpWebRequest myReq = WebRequest.Create(@"http://gallery-host.example/downloadimage.php?id=" + id) as HttpWebRequest;
             WebResponse myResp = myReq.GetResponse();
             string fileName = Path.Combine(App.WallpapersFolder, (id+".jpg"));
@@ -236,7 +232,7 @@ namespace WPFAwesomium
             }
             try
             {
-                resizeWallpaper(myResp.GetResponseStream(), fileName, xOffset, yOffset, Width, Height);
+                resizeWallpaper(myResp.GetResponseStream(), fileName, option.xOffset, option.yOffset, option.Width, option.Height);
             }
             finally
             {
@@ -268,7 +264,7 @@ namespace WPFAwesomium
             System.Drawing.Imaging.EncoderParameter myEncoderParameter;
 
             System.Drawing.Rectangle rect = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            dest = new System.Drawing.Bitmap(rect.Width, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height);
+            dest = new System.Drawing.Bitmap(rect.Width, rect.Height);
             gra = System.Drawing.Graphics.FromImage(dest);
             fromCrop = new System.Drawing.Rectangle((int)(b.Width * xOffset), (int)(b.Height * yOffset), (int)(b.Width * width), (int)(b.Height * height));
             gra.DrawImage(b, new System.Drawing.Rectangle(0, 0, dest.Width, dest.Height), fromCrop, System.Drawing.GraphicsUnit.Pixel);
@@ -410,8 +406,7 @@ namespace WPFAwesomium
 
                         var obj = browser.CreateGlobalJavascriptObject("netObject") as JSObject;
 
-                        bool f = browser.Source.Query == "?action=favorites";
-                        if (f)
+                        if (browser.Source.Query == "?action=favorites")
                         {
                             var em = document.getElementById("empty_favorites");
                             var wallpapers = document.getElementById("wallpapers");
@@ -452,12 +447,7 @@ namespace WPFAwesomium
                             JSFunctionHandler isInFavorites = (JSValue[] arguments) =>
                                 {
                                     string id = (string)arguments[0];
-                                    bool fr = App.Options.wallpapers.Contains(id);
-                                    if (fr)
-                                    {
-                                        fr = true;
-                                    }
-                                    return new JSValue(fr);
+                                    return new JSValue(App.Options.wallpapers.Contains(id));
                                 };
                             obj.Bind("isInFavorites", isInFavorites);
                         }
@@ -529,10 +519,8 @@ namespace WPFAwesomium
         }
         private string getControlPanelShortcutPath()
         {
-            string env_path = "%localappdata%";
             string settingsFolder = Environment.GetEnvironmentVariable("localappdata");
             settingsFolder = Path.Combine(settingsFolder, "Packages\\windows.immersivecontrolpanel_cw5n1h2txyewy\\LocalState\\Indexed\\Settings");
-            env_path += "\\Packages\\windows.immersivecontrolpanel_cw5n1h2txyewy\\LocalState\\Indexed\\Settings";
             if (Directory.Exists(settingsFolder))
             {
                 var dirs = Directory.GetDirectories(settingsFolder);
